@@ -98,7 +98,7 @@ namespace Obtanix.Sid
             // from the base initial value at this position.
             TextValue fieldInitialValue = _access == AccessType.None ? default(TextValue) : new TextValue(fieldDescriptor.ExtractFieldValue(_baseInitialValue), _baseInitialValue.CultureInfo);
             var bitFieldDescriptor = new ParameterDescriptor(name,
-                                                                   new CommunicationProperties(0),
+                                                                   new CommunicationProperties(0, null, null),
                                                                    null,
                                                                    _access,
                                                                    false,

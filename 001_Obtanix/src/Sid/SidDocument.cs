@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Utility;
-using XcpProtocol.API;
 using IFunctionDescriptor = Obtanix.Sid.Descriptors.IFunctionDescriptor;
 
 namespace Obtanix.Sid

@@ -6,6 +6,8 @@ namespace Obtanix.Sid
         ReadWrite = 1,
         DeviceOnlyWrite = 2,
         ProgramOnlyWrite = 3,
+        None = 4,
+        External = 5,
     }
 
     /// <summary>

@@ -193,9 +193,10 @@ namespace Obtanix.Utility
         public void WriteTimer(TimeSpan value, float resolution)
         {
             // The value is rounded up, so a time that falls between units is stored as the next
-            // whole unit. A negative span or one longer than uint can hold gives a meaningless
-            // value.
-            WriteUInt32((uint) Math.Ceiling(value.TotalSeconds/resolution));
+            // whole unit; the division is done in decimal, so an exact multiple of a resolution
+            // such as 0.01 stays exact. A negative span or one longer than uint can hold throws
+            // OverflowException.
+            WriteUInt32((uint) Math.Ceiling((decimal)value.TotalSeconds/(decimal)resolution));
         }
 
         /// <summary>

@@ -55,8 +55,8 @@ namespace Obtanix.Utility
         public void Enqueue(T item, int priority)
         {
             if (item == null) throw new ArgumentNullException("Null item enqueued");
-            // The list stays sorted by ascending priority, and the scan starts from the tail.
-            // Dequeue removes index 0, the lowest priority.
+            // The list stays sorted by descending priority, and the scan starts from the tail.
+            // Dequeue removes index 0, the highest priority.
             for (var i = _entries.Count - 1; ; i--)
             {
                 // Put it at head
@@ -66,7 +66,7 @@ namespace Obtanix.Utility
                     break;
                 }
                 // Put in after items of same priority (FIFO)
-                if (_entries[i].Priority <= priority)
+                if (_entries[i].Priority >= priority)
                 {
                     _entries.Insert(i + 1, new Entry(item, priority));
                     break;

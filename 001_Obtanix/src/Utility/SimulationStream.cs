@@ -167,10 +167,11 @@ namespace Obtanix.Utility
         {
             lock(_positionLock)
             {
-                // The reset moves both cursors to zero but leaves the buffer as it is; later
-                // writes overwrite it from the start.
+                // The reset drops the buffer's content and moves both cursors to zero, so only
+                // what is written afterwards can be read.
                 if (_emptyOnFlush)
                 {
+                    SetLength(0);
                     Position = 0;
                     _writePosition = 0;
                     _readPosition = 0;

@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
-using Obtanix.Sid.Descriptors.Conversions;
 using Obtanix.Utility;
 
 namespace Obtanix.Sid.Descriptors{
