@@ -58,7 +58,7 @@ namespace Obtanix.Tests
             var reader = new MemoryDataStream(stream.EncodedData, true, true);
             Assert.Equal(units, reader.ReadUInt32());
             reader.Position = 0;
-            Assert.Equal(units / 100.0, reader.ReadTimer(0.01f).TotalSeconds, 6);
+            Assert.Equal(TimeSpan.FromTicks(units * 100000L), reader.ReadTimer(0.01f));
         }
 
         [Fact]

@@ -79,8 +79,7 @@ namespace Obtanix.Sid
         {
             var app_id = obj as ApplicationIdentifier;
             if (app_id == null) return false;
-            // Equality ignores case, but the hash code is case-sensitive. Two ids differing only
-            // in case are equal yet may hash differently.
+            // Equality ignores case, and so does the hash code.
             return string.Equals(_appIdString, app_id._appIdString, StringComparison.InvariantCultureIgnoreCase);
         }
 
@@ -90,7 +89,7 @@ namespace Obtanix.Sid
         public override int GetHashCode()
         {
             // A null id here would throw, which can happen when the constructor was passed null.
-            return _appIdString.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(_appIdString);
         }
 
         /// <summary>

@@ -301,7 +301,7 @@ namespace Obtanix.Sid
                 if (DelayOnText != otherDescriptor.DelayOnText
                     || DelayOffText != otherDescriptor.DelayOffText
                     || DelayUnits != otherDescriptor.DelayUnits
-                    || InputEnumerations != otherDescriptor.InputEnumerations)
+                    || !InputEnumerations.SequenceEqual(otherDescriptor.InputEnumerations))
                 {
                     differences.Add(ParameterDifferenceType.DataType);
                 }

@@ -581,11 +581,11 @@ namespace Obtanix.Sid
         /// <param name="differencesCallback">A callback that will update a user interface with any detected incompatibilities.</param>
         public void Compare(SidDocument otherSidDocument, ISidDifferencesCallback differencesCallback)
         {
-            // Removed items are this document's names that are absent from the other document;
-            // added items come from the reverse check. Changes are looked for only from this
-            // document's side.
-            GetMissingParameters(otherSidDocument, differencesCallback.ParameterRemoved);
-            otherSidDocument.GetMissingParameters(this, differencesCallback.ParameterAdded);
+            // Added items are this document's names that are absent from the other document;
+            // removed items are the other document's names absent from this one. Changes are
+            // looked for only from this document's side.
+            GetMissingParameters(otherSidDocument, differencesCallback.ParameterAdded);
+            otherSidDocument.GetMissingParameters(this, differencesCallback.ParameterRemoved);
             GetParameterDifferences(otherSidDocument, differencesCallback);
         }
 

@@ -182,8 +182,9 @@ namespace Obtanix.Utility
         {
             // Each unit is worth resolution seconds, and a TimeSpan tick is 100 ns (10^7 per
             // second). For example, with resolution 0.01, 250 units gives 2.5 s, which is
-            // 25,000,000 ticks.
-            var timerTicks = (long)Math.Round(resolution * 10000000.0 * ReadUInt32());
+            // 25,000,000 ticks. The product is taken in decimal, so a float resolution such as 0.01
+            // does not lose a tick.
+            var timerTicks = (long)Math.Round((decimal)resolution * 10000000m * ReadUInt32());
             return new TimeSpan(timerTicks);
         }
 

@@ -161,7 +161,7 @@ namespace Obtanix.Sid.Descriptors
             }
             return new ParameterDescriptor(namePrefix + "-" + _name,
                                            new CommunicationProperties(0, null, null), null,
-                                           access, isHidden, _dataTypeDescriptor.CreateCopy(new ParameterName(namePrefix)),
+                                           access, isHidden || !_userVisible, _dataTypeDescriptor.CreateCopy(new ParameterName(namePrefix)),
                                            readSecurityLevel, writeSecurityLevel, initialValue, _minimum, _maximum, _units,
                                            _description, nonVolatileGroupNumber);
         }

@@ -262,9 +262,8 @@ namespace Obtanix.Sid.Descriptors
                     return false;
                 }
 
-                // Compares an IArrayDescriptor against a ParameterDescriptor, so the result
-                // depends on how that Equals override treats the mixed types.
-                if (!arrayDescriptor.Equals(testLookupTable._indexArrayDescriptors[i]))
+                // Compares the array data types of the two index arrays.
+                if (!arrayDescriptor.Equals(testLookupTable._indexArrayDescriptors[i].DataTypeDescriptor))
                 {
                     return false;
                 }

@@ -132,9 +132,9 @@ namespace Obtanix.Sid.Descriptors{
 					}else if (attribute.Name.Equals("InvokeValue")){
 						_invokeValue = XmlConvert.ToByte(attribute.Value);
 					}else if (attribute.Name.Equals("Selector")){
-						// Any Selector value other than "NotUsed" gives Legacy, which sends a
-						// single command with selector 0 rather than one per event.
-						_selectorType = attribute.Value.Equals("NotUsed") ? SelectorType.NeverUse : SelectorType.Legacy;
+						// "NotUsed" gives NeverUse; any other Selector value gives AlwaysUse, one
+						// command per event, as when the attribute is absent.
+						_selectorType = attribute.Value.Equals("NotUsed") ? SelectorType.NeverUse : SelectorType.AlwaysUse;
 					}else{
 						// ReSharper disable once NotResolvedInText
 						throw new FormatException(string.Format("Unexpected attribute ({0})", attribute.Name));
