@@ -95,11 +95,9 @@ namespace Obtanix
 
         private void ExecuteVS154187897CVersion379Converter(string sidSpecification, ISettingsAccess2 settingsAccess, IUserMessages userMessages)
         {
-            // The converter is created once, on the first call, and reused afterwards, so it keeps
-            // the specification and settings access passed on that first call even if later calls
-            // pass different ones.
-            if (_VS154187897CVersion379Converter == null)
-                _VS154187897CVersion379Converter = new VS154187897CVersion379Converter(sidSpecification, settingsAccess);
+            // A converter is created for each call, so each conversion uses the specification and
+            // settings access passed with it.
+            _VS154187897CVersion379Converter = new VS154187897CVersion379Converter(sidSpecification, settingsAccess);
             _VS154187897CVersion379Converter.Convert(userMessages);
         }
     }

@@ -17,8 +17,8 @@ namespace Obtanix
         {
             _sourceSidSpecification = sourceSidSpecification;
             _settingsAccess = settingsAccess;
-            // The handler is attached on every construction and never removed. Since the library
-            // creates only one converter, it is attached once for each library instance.
+            // The handler is attached on every construction and never removed; the library
+            // creates a converter for each Convert call.
             AppDomain.CurrentDomain.AssemblyResolve += FindAssembly;
         }
 

@@ -47,14 +47,11 @@ namespace Obtanix.SidAnalyzer
 
         private void SetDefaultValue(ref System.IConvertible valueToBeSet, string bitFieldName, ConversionElement parameterMapData)
         {
-            if (parameterMapData != null)
+            // The override is used only when FromSid is exactly "No"; otherwise the bit takes the
+            // SID's initial value, with or without a map entry.
+            if (parameterMapData != null && parameterMapData.Default.FromSid == "No")
             {
-                // A map entry whose default comes from the SID file leaves the value untouched;
-                // the initial value is only used when there is no map entry.
-                if (parameterMapData.Default.FromSid == "No")
-                {
-                    valueToBeSet = parameterMapData.Default.OverrideValue;
-                }
+                valueToBeSet = parameterMapData.Default.OverrideValue;
             }
             else
             {
@@ -69,9 +66,9 @@ namespace Obtanix.SidAnalyzer
                     {
                         if (bitField.Name == bitFieldName)
                         {
-                            // A bit's index is its position in the field list. If no name matches,
-                            // -1 is passed to IsBitSet.
-                            bitFieldIndex = System.Array.IndexOf(bitFieldDescriptors, bitField);
+                            // A bit's index is its Position in the value. If no name matches, -1 is
+                            // passed to IsBitSet.
+                            bitFieldIndex = bitField.Position;
                             break;
                         }
                     }

@@ -42,7 +42,7 @@ namespace Obtanix.SidAnalyzer
             if (parameterExistenceState == ParameterExistenceState.InSource)
             {
                 // When there is a map entry, the source value is not read here. If that entry is
-                // not accessible, the value stays 0 and is not replaced by a default.
+                // not accessible, the default is used below.
                 if (parameterMapData == null)
                 {
                     _valueToBeSet = SettingsAccess.SourceBasicSetting(parameterName).Value;
@@ -56,10 +56,17 @@ namespace Obtanix.SidAnalyzer
                     {
                         ValueFromMap(ref _valueToBeSet, parameterMapData);
                     }
+                    else if (parameterMapData != null)
+                    {
+                        SetDefaultValue(ref _valueToBeSet, parameterMapData);
+                    }
                     _previousValue = _valueToBeSet;
-                    // The value is clamped to the limits, but unlike the NotInSource branch no
-                    // message is reported.
-                    IsValueRangeFixed(ref _valueToBeSet, ParameterDescriptor);
+                    // The value is clamped to the limits and, as in the NotInSource branch, the
+                    // change is reported.
+                    if (IsValueRangeFixed(ref _valueToBeSet, ParameterDescriptor))
+                    {
+                        userMessages.UpdateMessages(this);
+                    }
                     SettingsAccess.AddTargetBasicSetting(parameterName, _valueToBeSet.ToDouble(CultureInfo.InvariantCulture));
                     SettingsFileData.EditSettings.Select(this);
                     break;

@@ -35,6 +35,11 @@ namespace Obtanix.Sid.Descriptors
             ParseSubElements(fieldNode);
         }
 
+        public int Position
+        {
+            get { return _position; }
+        }
+
         public string Name
         {
             get { return _name; }
