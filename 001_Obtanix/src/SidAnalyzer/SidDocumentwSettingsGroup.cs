@@ -134,22 +134,39 @@ namespace Obtanix.SidAnalyzer
 
         /// <summary>
         /// Compares the setting groups of two SIDs. 
-        /// Not implemented yet.
+        /// Each setting of this SID that the other SID also has is reported when its settings
+        /// groups differ, whatever their order.
         /// </summary>
-        /// <param name="otherSidDocument"></param>
+        /// <param name="otherSidDocument">A SID document with settings groups.</param>
         /// <param name="differencesCallback"></param>
         public void CompareSettingsGroups(SidDocument otherSidDocument, ISidDifferencesCallbackExtended differencesCallback)
         {
+            SidDocumentwSettingsGroup otherDocument = (SidDocumentwSettingsGroup)otherSidDocument;
+            foreach (ParameterDescriptor parameterDescriptor in ParameterDescriptors.Values)
+            {
+                ParameterDescriptor otherParameterDescriptor = otherDocument.ParameterDescriptors[parameterDescriptor.Name] as ParameterDescriptor;
+                if (parameterDescriptor.IsSetting && otherParameterDescriptor != null &&
+                    !new HashSet<string>(GetParameterSettingsGroups(parameterDescriptor)).SetEquals(otherDocument.GetParameterSettingsGroups(otherParameterDescriptor)))
+                {
+                    differencesCallback.ParameterChanged(parameterDescriptor, otherParameterDescriptor,
+                        new List<ParameterDifferenceTypeExtended> { ParameterDifferenceTypeExtended.SettingsGroup });
+                }
+            }
         }
 
         /// <summary>
         /// Compares the setting groups of two SIDs. 
-        /// Not implemented yet.
+        /// Only an extended callback can receive a settings-group difference; a plain callback is
+        /// told nothing.
         /// </summary>
         /// <param name="otherSidDocument"></param>
         /// <param name="differencesCallback"></param>
         public void CompareSettingsGroups(SidDocument otherSidDocument, ISidDifferencesCallback differencesCallback)
         {
+            if (differencesCallback is ISidDifferencesCallbackExtended extendedCallback)
+            {
+                CompareSettingsGroups(otherSidDocument, extendedCallback);
+            }
         }
 
         /// <summary>
