@@ -58,9 +58,9 @@ namespace Obtanix.Tests
             using var doc = gzip ? new SidDocument(GZipSid()) : new SidDocument(FullSid);
 
             Assert.Equal("Test Pump Version-1", doc.Specification);
-            Assert.Equal(new ApplicationIdentifier("testpump", ".sid"), doc.Identifier);
+            Assert.Equal(new ApplicationIdentifier("test/pump", ".sid"), doc.Identifier);
             Assert.Equal(16u, doc.IdentifierAddress);
-            Assert.Equal("TestPump", doc.ApplicationDescription);
+            Assert.Equal("Test/Pump", doc.ApplicationDescription);
             Assert.Equal(2, doc.HandleSize);
             Assert.True(doc.IsMostSignificantByteFirst);
 
@@ -102,6 +102,10 @@ namespace Obtanix.Tests
             Assert.Equal("5", ((ParameterDescriptor)parameters[new ParameterName("Motor.Window.High")]).InitialValue.AsString());
             var waypoints = doc.StructureParameterDescriptors[new ParameterName("Waypoints")];
             Assert.Equal(2, ((ArrayDescriptor)waypoints.DataTypeDescriptor).ExtractValues(waypoints.InitialValue).Length);
+            var stream = new MemoryDataStream(false, true);
+            waypoints.DataTypeDescriptor.WriteValueToStream(waypoints.InitialValue, stream);
+            Assert.Equal(8, stream.EncodedData.Length);
+            Assert.Equal("1 2", waypoints.DataTypeDescriptor.ReadValueFromStream(new MemoryDataStream(stream.EncodedData, false, true)).AsString());
             Assert.Equal("4", ((ParameterDescriptor)parameters[new ParameterName("Waypoints.1.Y")]).InitialValue.AsString());
             Assert.True(((StructureFieldParameterDescriptor)parameters[new ParameterName("Waypoints.1.X")]).IsSetting);
             Assert.False(((StructureFieldParameterDescriptor)parameters[new ParameterName("Waypoints.1.Y")]).IsSetting);

@@ -28,7 +28,7 @@ namespace Obtanix.Sid
                         Specification = attribute.Value;
                         break;
                     case "Identifier":
-                        Identifier = new ApplicationIdentifier(attribute.Value, SidFileExtension);
+                        Identifier = ApplicationIdentifier.CreateFromSidFile(attribute.Value, SidFileExtension);
                         break;
                     case "IdentifierAddress":
                         IdentifierAddress = XmlConvert.ToUInt32(attribute.Value);

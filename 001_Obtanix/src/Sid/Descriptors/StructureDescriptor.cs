@@ -161,15 +161,13 @@ namespace Obtanix.Sid.Descriptors
         }
 
         /// <summary>
-        /// Writes each element with the type of its field, so the fields of several structures in
-        /// a row (an array's value) are written in turn.
+        /// Writes one structure: an element a field, with the type of that field, in field order.
         /// </summary>
         public void WriteValueToStream(TextValue value, DataStream dataStream)
         {
-            TextValue[] elements = value.Elements;
-            for (int i = 0; i < elements.Length; i++)
+            for (int i = 0; i < _fields.Count; i++)
             {
-                _fields[i % _fields.Count].DataTypeDescriptor.WriteValueToStream(elements[i], dataStream);
+                _fields[i].DataTypeDescriptor.WriteValueToStream(value[i], dataStream);
             }
         }
 
