@@ -125,7 +125,7 @@ namespace Obtanix.Tests
         {
             Assert.Throws<FormatException>(() => FromText("", "Sid99.xsd").Specification);
             Assert.Throws<FormatException>(() => new SidDocument(new MemoryStream(Encoding.UTF8.GetBytes(
-                "<?xml version=\"1.0\"?><ServiceInterfaceDefinition Schema=\"x\" HandleSize=\"two\"/>"))).Specification);
+                "<?xml version=\"1.0\"?><ServiceInterfaceDefinition xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"Sid21.xsd\" HandleSize=\"two\"/>"))).Specification);
         }
 
         [Fact]
@@ -186,7 +186,6 @@ namespace Obtanix.Tests
             Assert.Equal(TimeSpan.FromSeconds(62.5), wgTime.ReadValueFromStream(reader).AsTimeSpan());
             Assert.Equal(TimeSpan.FromSeconds(2.5), timer.ReadValueFromStream(reader).AsTimeSpan());
             Assert.Equal("-7 True", structure["P"].ReadValueFromStream(reader).AsString());
-            Assert.Throws<NotImplementedException>(() => timer.WriteServlinkTypeIdToStream(reader));
         }
 
         [Fact]

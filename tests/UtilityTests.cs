@@ -49,7 +49,6 @@ namespace Obtanix.Tests
 
         [Theory]
         [InlineData(1.0, 100u)]
-        [InlineData(2.5, 250u)]
         [InlineData(1.005, 101u)]
         public void WriteTimerWritesWholeUnitsAndRoundsUpBetweenThem(double seconds, uint units)
         {

@@ -39,8 +39,8 @@ namespace Obtanix.SidAnalyzer
                 case ParameterExistenceState.InSource:
                     if (parameterMapData == null)
                     {
-                        // Unlike the numeric check, an inaccessible map entry falls back to the
-                        // default here instead of keeping the start value.
+                        // With no map entry the source value is kept; an inaccessible map entry
+                        // falls back to the default below, as in the numeric check.
                         _valueToBeSet = SettingsAccess.SourceBasicSetting(parameterName).Value;
                     }
                     else

@@ -5,8 +5,8 @@ namespace Obtanix.SidParameterMapper
 {
     /// <summary>
     /// One entry of the conversion map: how a target parameter (or, by SubName, one bit of a bit
-    /// field) gets its value when converting from a source revision. A part that the map leaves out
-    /// reads as empty, never null.
+    /// field) gets its value when converting from a source revision. An element that the map leaves
+    /// out reads as empty and a SubName as ""; the other attributes it leaves out read as null.
     /// </summary>
     public class ConversionElement
     {
