@@ -76,9 +76,10 @@ namespace Obtanix.Sid.Descriptors
 
             ArrayDescriptor array = size > 0 ? new ArrayDescriptor(structure, size) : null;
             TextValue[] elementValues = null;
+            TextValue initialValue = null;
             if (initialValueText != null)
             {
-                TextValue initialValue = TextValue.FromSpaceDelimited(initialValueText);
+                initialValue = TextValue.FromSpaceDelimited(initialValueText);
                 elementValues = array != null ? array.ExtractValues(initialValue) : new[] { initialValue };
                 if (elementValues.Length != Math.Max(size, 1) || !Array.TrueForAll(elementValues, structure.CanParse))
                 {
@@ -87,7 +88,7 @@ namespace Obtanix.Sid.Descriptors
             }
 
             var descriptor = new StructureParameterDescriptor(name, communicationProperties, access, isHidden,
-                (IDataTypeDescriptor)array ?? structure, initialValueText == null ? null : TextValue.FromSpaceDelimited(initialValueText));
+                (IDataTypeDescriptor)array ?? structure, initialValue);
             structureParameterDescriptors.Add(descriptor.Name, descriptor);
 
             for (int index = 0; index < Math.Max(size, 1); index++)
