@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using Obtanix.Sid;
@@ -200,6 +204,142 @@ namespace Obtanix.Tests
 
             Assert.False(command.IsCommandAll);
             Assert.Equal(new[] { 4, 9 }, selectors);
+        }
+
+        [Fact]
+        public void DescriptorsThatCompareEqualHashAlike()
+        {
+            using var first = new SidDocument(FullSid);
+            using var second = new SidDocument(FullSid);
+            var pairs = new List<(object, object)> { (new SidDescription("S", "A"), new SidDescription("S", "A")) };
+            foreach (DictionaryEntry entry in first.ParameterDescriptors.Cast<DictionaryEntry>().Concat(first.ArrayDescriptors.Cast<DictionaryEntry>()))
+            {
+                var one = (ParameterDescriptor)entry.Value;
+                var other = (ParameterDescriptor)(second.ParameterDescriptors[entry.Key] ?? second.ArrayDescriptors[entry.Key]);
+                pairs.AddRange(new (object, object)[] { (one.DataTypeDescriptor, other.DataTypeDescriptor), (one.InitialValue, other.InitialValue) });
+                if (one.DataTypeDescriptor is EnumeratedIntegerDescriptor enumerated)
+                {
+                    pairs.Add((enumerated.Enumeration, ((EnumeratedIntegerDescriptor)other.DataTypeDescriptor).Enumeration));
+                }
+            }
+            foreach (var structure in first.StructureParameterDescriptors)
+            {
+                pairs.Add((structure.Value.DataTypeDescriptor, second.StructureParameterDescriptors[structure.Key].DataTypeDescriptor));
+            }
+            foreach (DictionaryEntry entry in first.EventStatusDescriptors)
+            {
+                var one = (EventStatusDescriptor)entry.Value;
+                var other = (EventStatusDescriptor)second.EventStatusDescriptors[entry.Key];
+                pairs.AddRange(one.Attributes.Zip(other.Attributes, (a, b) => ((object)a, (object)b)));
+                pairs.AddRange(one.Events.Zip(other.Events, (a, b) => ((object)a, (object)b)));
+                pairs.AddRange(one.Commands.Zip(other.Commands, (a, b) => ((object)a, (object)b)));
+            }
+
+            foreach (var (one, other) in pairs.Where(pair => pair.Item1 != null))
+            {
+                Assert.Equal(one, other);
+                Assert.True(one.GetHashCode() == other.GetHashCode(), one.GetType().Name + " " + one);
+            }
+        }
+
+        [Fact]
+        public void CommunicationPropertiesWriteEveryAddress()
+        {
+            var text = new StringWriter();
+            using (var writer = new XmlTextWriter(text))
+            {
+                new CommunicationProperties(null, null, 7).Write(writer);
+            }
+            var node = new XmlDocument();
+            node.LoadXml(text.ToString());
+            Assert.Equal(7u, CommunicationProperties.Parse(node.DocumentElement).XcpAddress);
+        }
+
+        [Fact]
+        public void EnumeratedIntegerKeepsItsBooleanForm()
+        {
+            var node = new XmlDocument();
+            node.LoadXml("<Enumeration Name=\"Mode\"><Element Name=\"Off\" Value=\"0\"/><Element Name=\"On\" Value=\"1\"/><Element Name=\"Auto\" Value=\"2\"/></Enumeration>");
+            var boolean = new EnumeratedIntegerDescriptor(new EnumerationDescriptor(node.DocumentElement, ""));
+            var info = new SerializationInfo(typeof(EnumeratedIntegerDescriptor), new FormatterConverter());
+            boolean.GetObjectData(info, default);
+            var copy = (EnumeratedIntegerDescriptor)Activator.CreateInstance(typeof(EnumeratedIntegerDescriptor),
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { info, default(StreamingContext) }, null);
+            var written = new MemoryDataStream(false, true);
+            copy.WriteServlinkTypeIdToStream(written);
+            Assert.Equal(new byte[] { 0x01 }, written.EncodedData);
+        }
+
+        [Fact]
+        public void IntegerTypeIdsMarkUnsignedWithTheHighBitAtEverySize()
+        {
+            foreach (var size in new[] { 8, 16, 32 })
+            {
+                foreach (var isSigned in new[] { true, false })
+                {
+                    var written = new MemoryDataStream(false, true);
+                    new IntegerDescriptor(size, isSigned).WriteServlinkTypeIdToStream(written);
+                    Assert.Equal(!isSigned, (written.EncodedData[0] & 0x80) != 0);
+                    Assert.Equal(new IntegerDescriptor(size, isSigned), IntegerDescriptor.BuildDescriptor(written.EncodedData[0]));
+                }
+            }
+        }
+
+        [Fact]
+        public void BitFieldsSkipCommentsRefuseUnknownEnumerationsAndMaskNegativeValues()
+        {
+            using var doc = FromText(
+                "<Enumeration Name=\"Sign\"><Element Name=\"Minus\" Value=\"-1\"/><Element Name=\"Zero\" Value=\"0\"/></Enumeration>" +
+                "<DataItem Name=\"Packed\" Handle=\"1\" Access=\"ReadWrite\"><BitFields Size=\"8\"><!-- low --><BitField Name=\"A\" Position=\"0\" Size=\"2\" Enumeration=\"Sign\"/>" +
+                "<BitField Name=\"B\" Position=\"2\" Size=\"2\"/></BitFields></DataItem>" +
+                "<DataItem Name=\"Bad\" Handle=\"2\" Access=\"ReadWrite\"><BitFields Size=\"8\"><BitField Name=\"C\" Position=\"0\" Size=\"2\" Enumeration=\"Missing\"/></BitFields></DataItem>" +
+                "<DataItem Name=\"Alarms\" Handle=\"3\" Access=\"ReadOnly\"><BitVector Size=\"8\"><!-- low --><Bit Name=\"Low\" Position=\"0\"/></BitVector></DataItem>");
+
+            var packed = (BitFieldsDescriptor)((ParameterDescriptor)doc.ParameterDescriptors[new ParameterName("Packed")]).DataTypeDescriptor;
+            Assert.Equal("3", packed.GetValue(new TextValue("Minus 0", CultureInfo.InvariantCulture, true), 0).AsString());
+            Assert.NotNull(doc.ParameterDescriptors[new ParameterName("Alarms")]);
+            Assert.Null(doc.ParameterDescriptors[new ParameterName("Bad")]);
+            var node = new XmlDocument();
+            node.LoadXml("<BitField Name=\"C\" Position=\"0\" Size=\"2\" Enumeration=\"Missing\"/>");
+            Assert.Throws<XmlException>(() => new BitFieldDescriptor(node.DocumentElement, new Hashtable(), true));
+            node.LoadXml("<BitVector Size=\"8\"><!-- low --><Bit Name=\"Low\" Position=\"0\"/></BitVector>");
+            Assert.IsType<BitVectorDescriptor>(new DataTypeParser("Sid21.xsd", new Hashtable()).ParseDataType(node.DocumentElement, null));
+        }
+
+        [Fact]
+        public void ReadsLateAttributesAndLoadFunctions()
+        {
+            using var doc = FromText(
+                "<EventStatus Name=\"Faults\" Handle=\"1\" StateHandle=\"2\" CommandHandle=\"3\"><Attribute Name=\"Code\" IsConst=\"true\"><Integer Size=\"16\" IsSigned=\"false\"/></Attribute>" +
+                "<Event Identifier=\"7\"><Constants>70 1</Constants></Event><Attribute Name=\"Class\" IsConst=\"true\"><Integer Size=\"8\" IsSigned=\"false\"/></Attribute></EventStatus>" +
+                "<SettingsPolicies><PreLoadFunction Name=\"Pre\" InvokeValue=\"1\"><InvokeDataItem Name=\"PreCommand\" Handle=\"8\" Access=\"ReadWrite\"><Integer Size=\"8\" IsSigned=\"false\"/></InvokeDataItem></PreLoadFunction>" +
+                "<PostLoadFunction Name=\"Post\" InvokeValue=\"1\"><InvokeDataItem Name=\"PostCommand\" Handle=\"9\" Access=\"ReadWrite\"><Integer Size=\"8\" IsSigned=\"false\"/></InvokeDataItem></PostLoadFunction></SettingsPolicies>");
+
+            Assert.Equal("Pre", doc.PreSettingsLoadFunction.Name.EscapedName);
+            Assert.Equal("Post", doc.PostSettingsLoadFunction.Name.EscapedName);
+            Assert.Contains("Class", ((EventStatusDescriptor)doc.EventStatusDescriptors[new ParameterName("Faults")]).Attributes.Select(attribute => attribute.Name));
+            Assert.Null(doc.CommandSecurityLevelDescriptors);
+        }
+
+        [Fact]
+        public void ValuesAndArraysKeepWhatTheyAreGiven()
+        {
+            var commaCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            commaCulture.NumberFormat.NumberDecimalSeparator = ",";
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = commaCulture;
+            try
+            {
+                Assert.Equal(1.5, new TextValue(new[] { 1.5 }).AsDouble());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            var array = new ArrayDescriptor(new IntegerDescriptor(16, true), 2, new ExpressionDescriptor("Speed", 0.1, 0));
+            array.MaximumPercentageChange = 25;
+            Assert.Equal(25u, array.MaximumPercentageChange);
         }
 
         [Fact]

@@ -258,6 +258,8 @@ namespace Obtanix.Sid
 
 			foreach (XmlNode node in dataTypeNode.ChildNodes)
 			{
+				// Comments and text among the bits have no attributes and define no bit.
+				if (node.NodeType != XmlNodeType.Element) continue;
 				ParameterName name = null;
 				int position = -1;
 

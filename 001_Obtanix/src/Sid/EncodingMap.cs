@@ -43,15 +43,15 @@ namespace Obtanix.Sid
 
 
 		/// <summary>
-		/// Matches by runtime type only, so any UTF8Encoding maps to "UTF-8" and any
-		/// UnicodeEncoding to "UTF-16LE", whatever its byte order or mark. No match gives an empty
-		/// string.
+		/// Matches by code page, which tells the byte order, and by whether a byte order mark is
+		/// written; the error handling is not compared. No match gives an empty string.
 		/// </summary>
 		public static string GetEncodingString(Encoding encoding)
 		{
             foreach (DictionaryEntry entry in _encodingMap)
             {
-				if (entry.Value.GetType().Equals(encoding.GetType()))
+				Encoding value = (Encoding)entry.Value;
+				if (value.CodePage == encoding.CodePage && value.GetPreamble().Length == encoding.GetPreamble().Length)
 				{
                     return (string)entry.Key;
                 }

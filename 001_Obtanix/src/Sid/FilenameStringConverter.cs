@@ -4,13 +4,13 @@ namespace Obtanix.Sid
 {
 	/// <summary>
 	/// Escapes characters Windows forbids in file names as percent codes, e.g. "a/b" becomes
-	/// "a%2fb".
+	/// "a%2fb". The percent sign itself is escaped too, and decoded last, so a name round-trips.
 	/// </summary>
 	public class FilenameStringConverter
 	{
-		private const string Reserved = @"\/:*?""<>|";
+		private const string Reserved = @"\/:*?""<>|%";
 
-		private static readonly string[] Replacement = new string[] { "%5c", "%2f", "%3a", "%2a", "%3f", "%22", "%3c", "%3e", "%7c" };
+		private static readonly string[] Replacement = new string[] { "%5c", "%2f", "%3a", "%2a", "%3f", "%22", "%3c", "%3e", "%7c", "%25" };
 
 		public static string Encode(string rawString)
 		{

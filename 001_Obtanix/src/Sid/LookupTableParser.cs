@@ -43,6 +43,11 @@ namespace Obtanix.Sid
             LookupTableDescriptor ltd
             = new LookupTableDescriptor(this._outputArrayDescriptor, this._indexArrayDescriptors.ToArray(), this._inputParameterNames.ToArray() );
 
+            if (this._lookupTableDescriptors.Contains(ltd.Name))
+            {
+                Trace.WriteLine($"Lookup Table ({this._outputArrayName}) is defined more than once in SID file.", "SID Parser");
+                return;
+            }
             this._lookupTableDescriptors.Add( ltd.Name, ltd );
         }
         private bool Parse()

@@ -93,12 +93,11 @@ namespace Obtanix.Sid
         }
 
         /// <summary>
-        /// Returns the reference-based hash, so two equal descriptions can hash differently in
-        /// hashed collections.
+        /// Built from the two texts that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (SidSpecification == null ? 0 : SidSpecification.GetHashCode()) ^ (ApplicationDescription == null ? 0 : ApplicationDescription.GetHashCode());
         }
 
         #endregion

@@ -129,9 +129,9 @@ namespace Obtanix.Sid
             }
             catch (Exception e)
             {
-                // Errors are only traced here, which leaves _xmlReader null. The failure then
-                // surfaces later, at the first property access or at Dispose.
+                // The error is traced and passed on, so the caller sees its cause.
                 Trace.WriteLine("Error initializing SID document. " + e.Message);
+                throw;
             }
         }
 
@@ -280,6 +280,7 @@ namespace Obtanix.Sid
         {
             get
             {
+                ParseDescriptors();
                 return _preSettingsLoadFunction;
             }
         }
@@ -291,6 +292,7 @@ namespace Obtanix.Sid
         {
             get
             {
+                ParseDescriptors();
                 return _postSettingsLoadFunction;
             }
         }
@@ -406,7 +408,7 @@ namespace Obtanix.Sid
         /// <summary>
         /// Command security level descriptors.
         /// </summary>
-        public List<CommandSecurityLevelDescriptor> CommandSecurityLevelDescriptors => SecurityDescriptor.CommandSecurityLevelDescriptors;
+        public List<CommandSecurityLevelDescriptor> CommandSecurityLevelDescriptors => SecurityDescriptor?.CommandSecurityLevelDescriptors;
 
 
         /// <summary>

@@ -176,10 +176,9 @@ namespace Obtanix.Sid
         /// </param>
         public TextValue(double[] values)
         {
-            // ToString() without a provider formats with the current thread culture, while the
-            // culture field keeps the invariant default. On a comma-decimal locale, 1.5 becomes
-            // "1,5", and the invariant parsers later read it differently.
-            _value = Array.ConvertAll(values, v => v.ToString());
+            // The numbers are formatted with the invariant culture, which the culture field keeps
+            // by default, so the parsers read them back whatever the thread culture is.
+            _value = Array.ConvertAll(values, v => v.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>ConvertToString delegate</summary>
@@ -558,9 +557,8 @@ namespace Obtanix.Sid
         /// <inheritdoc/>
         public override int GetHashCode()
         {
-            // The hash is reference-based while Equals compares contents. Two equal values can
-            // hash differently, so dictionary and set lookups by value fail.
-            return base.GetHashCode();
+            // Built from the culture and the elements, as Equals compares them.
+            return _cultureInfo.GetHashCode() ^ ToString().GetHashCode();
         }
 
         /// <inheritdoc/>

@@ -23,8 +23,7 @@ namespace Obtanix.Sid
         /// </returns>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            // TextValue is offered as a destination type, but ConvertTo has no branch for it and
-            // passes such requests to the base converter.
+            // TextValue is offered as a destination type; ConvertTo hands a TextValue back as it is.
             return destinationType == typeof(TextValue) || base.CanConvertTo(context, destinationType);
         }
 
@@ -48,6 +47,11 @@ namespace Obtanix.Sid
             {
                 var textValue = (TextValue)value;
                 return textValue.AsString();
+            }
+
+            if (destinationType == typeof(TextValue) && value is TextValue)
+            {
+                return value;
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -81,8 +85,9 @@ namespace Obtanix.Sid
         {
             var strValue = value as string;
             // An empty string gives null rather than an empty value. The string is never split, so
-            // "1 2" becomes one element. The culture passed in may be null.
-            return value == null ? base.ConvertFrom(context, culture, value) :
+            // "1 2" becomes one element. The culture passed in may be null. Anything but a string
+            // goes to the base converter.
+            return strValue == null ? base.ConvertFrom(context, culture, value) :
                 string.IsNullOrEmpty(strValue) ? null : new TextValue(strValue, culture);
         }
 

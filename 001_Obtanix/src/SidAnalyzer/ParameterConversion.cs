@@ -107,10 +107,10 @@ namespace Obtanix.SidAnalyzer
             SettingsFileData = converterData;
             MapData = mapData;
             parameterMapData = null;
-            if (MapData != null)
+            if (MapData != null && MapData.Count > 0)
             {
-                // Only the first map entry is used by the default steps; an empty non-null list
-                // makes this throw.
+                // Only the first map entry is used by the default steps; an empty list counts as
+                // no map entry.
                 parameterMapData = MapData[0];
             }
         }

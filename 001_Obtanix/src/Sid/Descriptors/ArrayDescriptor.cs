@@ -99,9 +99,8 @@ namespace Obtanix.Sid.Descriptors
         /// <inheritdoc/>
         public override int GetHashCode()
         {
-            // Equals compares contents while the hash is inherited, so equal descriptors can hash
-            // differently.
-            return base.GetHashCode();
+            // Equal descriptors have equal sizes.
+            return this.Size;
         }
 
         /// <summary>

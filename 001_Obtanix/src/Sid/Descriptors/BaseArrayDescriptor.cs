@@ -21,6 +21,11 @@ namespace Obtanix.Sid.Descriptors
         /// </summary>
         private bool _isMonotonicRestricted;
 
+        /// <summary>
+        /// The float type that an expression gives, made once so that what is set on it stays.
+        /// </summary>
+        private FloatDescriptor _expressionDataType;
+
         public abstract int Size { get; }
 
         /// <summary>
@@ -112,8 +117,7 @@ namespace Obtanix.Sid.Descriptors
                 }
 
                 // if has Expression (i.e float input type does not fit types that have expressions)...
-                IDataTypeDescriptor desc = new FloatDescriptor(FloatDescriptor.PrecisionEnum.Single);
-                return desc;
+                return _expressionDataType ?? (_expressionDataType = new FloatDescriptor(FloatDescriptor.PrecisionEnum.Single));
             }
         }
 

@@ -144,9 +144,10 @@ namespace Obtanix.Sid.Descriptors
             }
             else
             {
-                // An unknown enumeration leaves _dataTypeDescriptor null, and later use of this
-                // field would then dereference null.
+                // An unknown enumeration is an unsupported data type, so the definition is refused
+                // here rather than left without a data type.
                 Trace.WriteLine(string.Format("Cannot find Enumeration ({0}) in SID file.", enumeration), "SID Parser");
+                throw new XmlException("Unsupported Data Type");
             }
         }
 

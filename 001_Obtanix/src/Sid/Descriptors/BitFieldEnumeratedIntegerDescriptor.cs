@@ -47,9 +47,10 @@ namespace Obtanix.Sid.Descriptors
 
         public TextValue InsertFieldValue(TextValue fieldValue, TextValue baseValue)
         {
-            // The enumeration value is cast to uint, so a negative enum value reaches the packer
-            // with all its upper bits set.
-            return _bitFieldIntegerDescriptor.PutFieldValue((uint)Enumeration.GetValue(fieldValue), baseValue, _bitFieldIntegerDescriptor.Position);
+            // Masking to Size bits keeps a negative enumeration value out of nearby fields, as in
+            // BitFieldIntegerDescriptor.InsertFieldValue.
+            uint mask = (1U << Size) - 1;
+            return _bitFieldIntegerDescriptor.PutFieldValue(mask & (uint)Enumeration.GetValue(fieldValue), baseValue, _bitFieldIntegerDescriptor.Position);
         }
 
         public ParameterName BaseParameterName

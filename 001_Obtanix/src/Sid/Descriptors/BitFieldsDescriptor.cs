@@ -47,6 +47,8 @@ namespace Obtanix.Sid.Descriptors
             _bitFieldDescriptors = new List<BitFieldDescriptor>();
             foreach (XmlNode currentNode in fieldNodes)
             {
+                // Comments and text among the fields have no attributes and define no field.
+                if (currentNode.NodeType != XmlNodeType.Element) continue;
                 // The parent's signedness is passed as the signedness for one-bit boolean fields.
                 _bitFieldDescriptors.Add(new BitFieldDescriptor(currentNode, enumerationDescriptors, isSigned));
             }

@@ -164,7 +164,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Size;
         }
 
         /// <summary>

@@ -139,8 +139,7 @@ namespace Obtanix.Sid.Descriptors
         }
 
         /// <summary>
-        /// Only the Servlink and CANopen addresses are written; the XCP address is not, unlike
-        /// InsertIntoSid.
+        /// Writes the Servlink, CANopen and XCP addresses that are present, as InsertIntoSid does.
         /// </summary>
         public void Write(string elementName, XmlTextWriter fileWriter)
         {
@@ -155,6 +154,12 @@ namespace Obtanix.Sid.Descriptors
             {
                 fileWriter.WriteStartElement("CANopen");
                 fileWriter.WriteAttributeString("Multiplexor", XmlConvert.ToString(_canOpenMultiplexor.Value));
+                fileWriter.WriteEndElement();
+            }
+            if (_xcpAddress.HasValue)
+            {
+                fileWriter.WriteStartElement("XCP");
+                fileWriter.WriteAttributeString("Address", XmlConvert.ToString(_xcpAddress.Value));
                 fileWriter.WriteEndElement();
             }
             fileWriter.WriteEndElement();
@@ -208,9 +213,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            // Equals compares values, but the hash is by reference, so equal instances can hash
-            // apart in dictionaries.
-            return base.GetHashCode();
+            return _servlinkHandle.GetHashCode() ^ _canOpenMultiplexor.GetHashCode() ^ _xcpAddress.GetHashCode();
         }
     }
 }

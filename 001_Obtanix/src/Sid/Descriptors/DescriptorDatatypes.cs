@@ -775,9 +775,7 @@ namespace Obtanix.Sid.Descriptors
         /// </summary>
         public override int GetHashCode()
         {
-            // Falls back to reference identity, so elements that compare equal can still hash
-            // differently.
-            return base.GetHashCode();
+            return _communicationProperties.GetHashCode();
         }
         #endregion Overrides
 
@@ -922,7 +920,7 @@ namespace Obtanix.Sid.Descriptors
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _elementDescriptors.Count;
         }
 
         /// <summary>

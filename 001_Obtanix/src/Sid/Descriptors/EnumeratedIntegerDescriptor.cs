@@ -47,8 +47,9 @@ namespace Obtanix.Sid.Descriptors
             : base (info, context)
         {
             // The enumeration is stored as its own serialized object, so it round-trips with the
-            // integer's base fields.
+            // integer's base fields, and so does the boolean form.
             _enumeration = (EnumerationDescriptor)info.GetValue("_enumeration", typeof(EnumerationDescriptor));
+            info.TryGet("_isBoolean", ref _isBoolean);
         }
 
         /// <summary>
@@ -61,6 +62,7 @@ namespace Obtanix.Sid.Descriptors
             // Ensure base object gets serialized
             base.GetObjectData(info, context);
             info.AddValue("_enumeration", _enumeration);
+            info.AddValue("_isBoolean", _isBoolean);
         }
 
         #endregion
@@ -148,8 +150,11 @@ namespace Obtanix.Sid.Descriptors
         public bool IsValidValue(TextValue initialValue, RangeLimitDescriptor minimum,
                                  RangeLimitDescriptor maximum)
         {
-            // The limits are ignored; validity depends only on whether the value parses.
-            return CanParse(initialValue);
+            // The value must parse and lie within each given limit; an exclusive limit rejects the
+            // value equal to it.
+            return CanParse(initialValue)
+                && (minimum == null || Compare(initialValue, minimum.ConstantValue) >= (minimum.Inclusive ? 0 : 1))
+                && (maximum == null || Compare(initialValue, maximum.ConstantValue) <= (maximum.Inclusive ? 0 : -1));
         }
 
         /// <summary>

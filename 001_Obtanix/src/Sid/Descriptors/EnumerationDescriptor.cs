@@ -384,9 +384,8 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            // The array's hash is by reference, so two descriptors that are Equals can produce
-            // different hash codes.
-            return _elements.GetHashCode() ^ (_elseText == null ? 0 : _elseText.GetHashCode());
+            // Built from what Equals compares, so equal descriptors hash alike.
+            return _name.GetHashCode() ^ _elements.Length ^ (_elseText == null ? 0 : _elseText.GetHashCode());
         }
 
         #endregion // overloaded operators

@@ -85,7 +85,7 @@ namespace Obtanix.Sid.Descriptors{
 			}
 
 			public override int GetHashCode(){
-				return base.GetHashCode();
+				return _name == null ? 0 : _name.GetHashCode();
 			}
 			#endregion
 		}
@@ -201,7 +201,7 @@ namespace Obtanix.Sid.Descriptors{
 			}
 
 			public override int GetHashCode(){
-				return base.GetHashCode();
+				return (_name == null ? 0 : _name.GetHashCode()) ^ _invokeValue;
 			}
 		}
 		#endregion
@@ -368,7 +368,7 @@ namespace Obtanix.Sid.Descriptors{
 			}
 
 			public override int GetHashCode(){
-				return base.GetHashCode();
+				return Identifier;
 			}
 
 			/// <summary>
@@ -703,10 +703,6 @@ namespace Obtanix.Sid.Descriptors{
 				if (childNode.Name.Equals("Attribute")){
 					ParseAttributeElement(childNode, attributesList, enumerationDescriptors);
 				}else if (childNode.Name.Equals("Event")){
-					// Snapshot taken at each Event so ParseAttributeElement's list is visible as
-					// _attributes; the Attribute elements are expected to come before the first
-					// Event. Attributes listed after the last Event do not reach _attributes.
-					_attributes = attributesList.ToArray();
 					eventsList.Add(new EventDescriptor(childNode));
 				}else if (childNode.Name.Equals("Security")){
 					ParseSecurityElement(childNode);
@@ -739,7 +735,9 @@ namespace Obtanix.Sid.Descriptors{
 			}
 			// Commands are built from the handles only when no Commands element set _commands.
 			// With a selector handle there is a per-event "Reset" command plus a "Reset All";
-			// without one, only "Reset All".
+			// without one, only "Reset All". Attribute elements count wherever they stand among
+			// the Event elements.
+			_attributes = attributesList.ToArray();
 			_eventDescriptors = eventsList.ToArray();
 			if (_commandCommunicationProperties!=null && _commands==null){			
 				var commands = new List<CommandDescriptor>();

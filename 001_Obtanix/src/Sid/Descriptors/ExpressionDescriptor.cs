@@ -88,7 +88,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (_paramName == null ? 0 : _paramName.GetHashCode()) ^ _multiplier.GetHashCode() ^ _offset.GetHashCode();
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace Obtanix.Sid.Descriptors
         /// </returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (_wholeSize << 8) ^ _fractionSize;
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace Obtanix.Sid.Descriptors
         /// </returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _precision.GetHashCode();
         }
 
         /// <summary>

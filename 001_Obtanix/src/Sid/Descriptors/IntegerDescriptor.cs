@@ -22,12 +22,12 @@ namespace Obtanix.Sid.Descriptors
 		// *** *** *** *** Post-PF2 Servlink 2.4 Extension *** *** *** ***
 
 		// HMU 'FormatId' identifiers for indicated data types (i.e. declaring following bytes to be of that type.)
-		private const byte Signed8ServlinkTypeId = 0x82; // +VE __size/8 -1 to identify as SID.
 		/// <summary>
-		/// Unsigned8 carries no high bit, unlike the other three marked ids; BuildDescriptor relies
-		/// on all six ids being distinct.
+		/// The unsigned ids carry the high bit at every size; BuildDescriptor relies on all six ids
+		/// being distinct.
 		/// </summary>
-		private const byte Unsigned8ServlinkTypeId = 0x02;
+		private const byte Signed8ServlinkTypeId = 0x02;
+		private const byte Unsigned8ServlinkTypeId = 0x82; // +VE __size/8 -1 to identify as SID.
 		private const byte Signed16ServlinkTypeId = 0x03;
 		private const byte Unsigned16ServlinkTypeId = 0x83;	// +VE __size/8 -1 to identify as SID.
 		private const byte Signed32ServlinkTypeId = 0x04;

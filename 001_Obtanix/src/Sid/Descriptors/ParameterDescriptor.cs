@@ -521,12 +521,11 @@ namespace Obtanix.Sid.Descriptors
 		}
 
 		/// <summary>
-		/// Not consistent with Equals. Equal descriptors are not guaranteed to fall in the same
-		/// bucket of a hash-based collection.
+		/// Built from the name, which Equals compares first.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return _name == null ? 0 : _name.GetHashCode();
 		}
 
 		public bool CanParse(TextValue inputValue)

@@ -95,9 +95,10 @@ namespace Obtanix.Sid.Descriptors
 			int i = 0;
 			while (i < escapedName.Length)
 			{
-				if (escapedName[i] == DelimiterChar && i < escapedName.Length - 1)
+				if (escapedName[i] == DelimiterChar)
 				{
-					if (escapedName[i + 1] == DelimiterChar)
+					// A single delimiter at the end ends the last part, as any other does.
+					if (i < escapedName.Length - 1 && escapedName[i + 1] == DelimiterChar)
 					{
 						i++;
 						s += escapedName[i];

@@ -199,11 +199,11 @@ namespace Obtanix.Sid.Descriptors
 		}
 
 		/// <summary>
-		/// Not consistent with Equals, so equal limits may hash differently.
+		/// Built from what Equals compares.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return _inclusive.GetHashCode() ^ (_value == null ? 0 : _value.GetHashCode()) ^ (_parameterName == null ? 0 : _parameterName.GetHashCode());
 		}
 
 		#endregion Public Methods

@@ -141,7 +141,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _size ^ _encoding.GetHashCode();
         }
     }
 }

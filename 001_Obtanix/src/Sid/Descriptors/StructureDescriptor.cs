@@ -214,7 +214,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _name == null ? 0 : _name.GetHashCode();
         }
     }
 }

@@ -109,7 +109,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return typeof(WgTimeDescriptor).GetHashCode();
         }
 
         protected static TextValue CreateValue(TimeSpan value)
