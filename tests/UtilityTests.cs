@@ -90,6 +90,26 @@ namespace Obtanix.Tests
         }
 
         [Fact]
+        public async Task SimulationStreamRefusesAReadOnceClosed()
+        {
+            var stream = new SimulationStream();
+            stream.Close();
+            var read = Task.Run(() => stream.ReadByte());
+            await Assert.ThrowsAsync<IOException>(() => read.WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void DataStreamsCompareFromTheirStartAndKeepTheirPositions()
+        {
+            var one = new MemoryDataStream(new byte[] { 1, 2, 3 }, true, true);
+            var other = new MemoryDataStream(new byte[] { 1, 2, 3 }, true, true);
+            one.ReadUInt8();
+            Assert.Equal(one, other);
+            Assert.Equal(1, one.Position);
+            Assert.NotEqual(one, new MemoryDataStream(new byte[] { 1, 2, 4 }, true, true));
+        }
+
+        [Fact]
         public void SimulationStreamFlushDropsWhatWasWritten()
         {
             var stream = new SimulationStream();
@@ -131,6 +151,8 @@ namespace Obtanix.Tests
         {
             Assert.Equal(Encoding.BigEndianUnicode.GetBytes("x"), EncodingMap.GetEncoding("UTF-16BE").GetBytes("x"));
             Assert.Throws<FormatException>(() => EncodingMap.GetEncoding("EBCDIC"));
+            Assert.Equal("UTF-16BE", EncodingMap.GetEncodingString(EncodingMap.GetEncoding("UTF-16BE")));
+            Assert.Equal("UTF-8 BOM", EncodingMap.GetEncodingString(EncodingMap.GetEncoding("UTF-8 BOM")));
         }
     }
 }

@@ -322,8 +322,12 @@ namespace Obtanix.Utility
             if (_orderReversed != stream._orderReversed || _stringsNullTerminated != stream._stringsNullTerminated) return false;
             if (_encodedStream.Length != stream._encodedStream.Length) return false;
             var equal = true;
-            // Both streams are compared from their current positions, and afterwards both
-            // positions are left at zero.
+            // Both streams are compared from their start, and afterwards both positions are put
+            // back where they were.
+            var position = _encodedStream.Position;
+            var otherPosition = stream._encodedStream.Position;
+            _encodedStream.Position = 0;
+            stream._encodedStream.Position = 0;
             for (var i = 0; i < _encodedStream.Length; i++)
             {
                 if (_encodedStream.ReadByte() != stream._encodedStream.ReadByte())
@@ -332,8 +336,8 @@ namespace Obtanix.Utility
                     break;
                 }
             }
-            _encodedStream.Position = 0;
-            stream._encodedStream.Position = 0;
+            _encodedStream.Position = position;
+            stream._encodedStream.Position = otherPosition;
             return equal;
         }
 

@@ -112,13 +112,15 @@ namespace Obtanix.Utility
 
         private void ReadFormat()
         {
+            // A read may return fewer bytes than asked for, so each part is read until it is full
+            // or the stream ends.
             var formatData = new byte[SizeOfFormat];
-            _stream.Read(formatData, 0, formatData.Length);
+            _stream.ReadAtLeast(formatData, formatData.Length, false);
             if (!BitConverter.IsLittleEndian) Array.Reverse(formatData);
             _formatType = (FormatTypes)BitConverter.ToUInt64(formatData, 0);
 
             var versionData = new byte[SizeOfVersion];
-            _stream.Read(versionData, 0, versionData.Length);
+            _stream.ReadAtLeast(versionData, versionData.Length, false);
             if (!BitConverter.IsLittleEndian) Array.Reverse(versionData);
             _version = BitConverter.ToUInt16(versionData, 0);
         }
@@ -136,9 +138,10 @@ namespace Obtanix.Utility
         public override long Seek(long offset, SeekOrigin origin)
         {
             // Only seeks from the beginning are shifted past the header. Seeks from the current
-            // position or the end pass through unchanged.
-            if (origin == SeekOrigin.Begin) return _stream.Seek(offset + SizeOfFormatInfo, origin);
-            return _stream.Seek(offset, origin);
+            // position or the end pass through unchanged. The position returned hides the header,
+            // as Position does.
+            if (origin == SeekOrigin.Begin) return _stream.Seek(offset + SizeOfFormatInfo, origin) - SizeOfFormatInfo;
+            return _stream.Seek(offset, origin) - SizeOfFormatInfo;
         }
 
         public override void SetLength(long value)

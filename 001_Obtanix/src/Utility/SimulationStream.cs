@@ -138,8 +138,9 @@ namespace Obtanix.Utility
         private void WaitForData()
         {
             // A single Wait is done, not a loop. A wake with no new data lets the read go ahead
-            // and return 0 or -1.
+            // and return 0 or -1. A closed stream is not waited on, as no pulse can come.
             if (_writePosition > _readPosition) return;
+            if (_closed) throw new IOException("Stream closed");
             Monitor.Wait(_positionLock);
             if (_closed) throw new IOException("Stream closed");
         }
