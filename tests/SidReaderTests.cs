@@ -261,7 +261,9 @@ namespace Obtanix.Tests
             var node = new XmlDocument();
             node.LoadXml("<Enumeration Name=\"Mode\"><Element Name=\"Off\" Value=\"0\"/><Element Name=\"On\" Value=\"1\"/><Element Name=\"Auto\" Value=\"2\"/></Enumeration>");
             var boolean = new EnumeratedIntegerDescriptor(new EnumerationDescriptor(node.DocumentElement, ""));
+#pragma warning disable SYSLIB0050 // the descriptor's own ISerializable members are what is tested
             var info = new SerializationInfo(typeof(EnumeratedIntegerDescriptor), new FormatterConverter());
+#pragma warning restore SYSLIB0050
             boolean.GetObjectData(info, default);
             var copy = (EnumeratedIntegerDescriptor)Activator.CreateInstance(typeof(EnumeratedIntegerDescriptor),
                 BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { info, default(StreamingContext) }, null);
