@@ -150,11 +150,11 @@ namespace Obtanix.Sid.Descriptors
         public bool IsValidValue(TextValue initialValue, RangeLimitDescriptor minimum,
                                  RangeLimitDescriptor maximum)
         {
-            // The value must parse and lie within each given limit; an exclusive limit rejects the
-            // value equal to it.
+            // The value must parse and lie within each given constant limit; an exclusive limit
+            // rejects the value equal to it. A limit bound to a parameter has no value to check.
             return CanParse(initialValue)
-                && (minimum == null || Compare(initialValue, minimum.ConstantValue) >= (minimum.Inclusive ? 0 : 1))
-                && (maximum == null || Compare(initialValue, maximum.ConstantValue) <= (maximum.Inclusive ? 0 : -1));
+                && (minimum?.ConstantValue == null || Compare(initialValue, minimum.ConstantValue) >= (minimum.Inclusive ? 0 : 1))
+                && (maximum?.ConstantValue == null || Compare(initialValue, maximum.ConstantValue) <= (maximum.Inclusive ? 0 : -1));
         }
 
         /// <summary>
