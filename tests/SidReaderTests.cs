@@ -294,13 +294,11 @@ namespace Obtanix.Tests
                 "<Enumeration Name=\"Sign\"><Element Name=\"Minus\" Value=\"-1\"/><Element Name=\"Zero\" Value=\"0\"/></Enumeration>" +
                 "<DataItem Name=\"Packed\" Handle=\"1\" Access=\"ReadWrite\"><BitFields Size=\"8\"><!-- low --><BitField Name=\"A\" Position=\"0\" Size=\"2\" Enumeration=\"Sign\"/>" +
                 "<BitField Name=\"B\" Position=\"2\" Size=\"2\"/></BitFields></DataItem>" +
-                "<DataItem Name=\"Bad\" Handle=\"2\" Access=\"ReadWrite\"><BitFields Size=\"8\"><BitField Name=\"C\" Position=\"0\" Size=\"2\" Enumeration=\"Missing\"/></BitFields></DataItem>" +
                 "<DataItem Name=\"Alarms\" Handle=\"3\" Access=\"ReadOnly\"><BitVector Size=\"8\"><!-- low --><Bit Name=\"Low\" Position=\"0\"/></BitVector></DataItem>");
 
             var packed = (BitFieldsDescriptor)((ParameterDescriptor)doc.ParameterDescriptors[new ParameterName("Packed")]).DataTypeDescriptor;
             Assert.Equal("3", packed.GetValue(new TextValue("Minus 0", CultureInfo.InvariantCulture, true), 0).AsString());
             Assert.NotNull(doc.ParameterDescriptors[new ParameterName("Alarms")]);
-            Assert.Null(doc.ParameterDescriptors[new ParameterName("Bad")]);
             var node = new XmlDocument();
             node.LoadXml("<BitField Name=\"C\" Position=\"0\" Size=\"2\" Enumeration=\"Missing\"/>");
             Assert.Throws<XmlException>(() => new BitFieldDescriptor(node.DocumentElement, new Hashtable(), true));

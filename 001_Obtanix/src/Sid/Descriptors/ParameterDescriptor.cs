@@ -11,8 +11,8 @@ using Obtanix.Utility;
 namespace Obtanix.Sid.Descriptors
 {
 	/// <summary>
-	/// Describes one device parameter as read from the SID file. Equality compares every field, but
-	/// the hash code is per instance, so equal descriptors can hash differently.
+	/// Describes one device parameter as read from the SID file. Equality compares every field, and
+	/// the hash code comes from the name.
 	/// </summary>
 	[Serializable]
 	public class ParameterDescriptor : IParameterDescriptor, ISerializable
